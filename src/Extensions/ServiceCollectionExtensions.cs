@@ -25,6 +25,7 @@ public static class ServiceCollectionExtensions
 		}
 
 		services.AddOptions<ErrorServiceOptions>().Configure(options);
+		services.AddHttpContextAccessor();
 
 		// Transient is enough because each call creates its own scope.
 		services.AddTransient<ErrorService>();
