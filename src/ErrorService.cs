@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Security.Claims;
 using System.Threading.Tasks;
 using BrivonorDbContextLibrary;
 using ObroZa.Options;
@@ -99,7 +100,7 @@ public class ErrorService
 					if (user.IsLogged())
 					{
 						error.UserId = user.GetUserIdInt();
-						error.UserName = user.ClaimValue("http://schemas.xmlsoap.org/ws/2005/05/identity/claims/name");
+						error.UserName = user.ClaimValue(ClaimTypes.Name);
 						// The user type claim is read only when its name is configured.
 						if (!string.IsNullOrWhiteSpace(_options.Value?.UserTypeClaim))
 						{
