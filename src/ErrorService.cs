@@ -55,7 +55,7 @@ public class ErrorService
 		}
 		else
 		{
-			System.Console.WriteLine(exception);
+			Console.WriteLine(exception);
 		}
 		// In development the error is only logged; nothing is written to or purged from the
 		// database.
@@ -102,9 +102,9 @@ public class ErrorService
 						error.UserId = user.GetUserIdInt();
 						error.UserName = user.ClaimValue(ClaimTypes.Name);
 						// The user type claim is read only when its name is configured.
-						if (!string.IsNullOrWhiteSpace(_options.Value?.UserTypeClaim))
+						if (!string.IsNullOrWhiteSpace(_options.Value.UserTypeClaim))
 						{
-							error.UserType = user.ClaimValue(_options.Value?.UserTypeClaim!);
+							error.UserType = user.ClaimValue(_options.Value.UserTypeClaim!);
 						}
 					}
 				}
