@@ -68,7 +68,7 @@ public class ErrorService
 		// the root provider.
 		using var scope = _serviceProvider.CreateScope();
 
-		using var dbContext = scope.ServiceProvider.GetRequiredService<IDbContext>();
+		using (var dbContext = scope.ServiceProvider.GetRequiredService<IDbContext>())
 		{
 
 			var httpContextAccessor = scope.ServiceProvider.GetRequiredService<IHttpContextAccessor>();
